@@ -26,7 +26,7 @@ namespace update
             }
 
             Process p = new System.Diagnostics.Process();
-            p.StartInfo.FileName = targetPath + Constants.updatePath + Constants.updateControllerExe;
+            p.StartInfo.FileName = Path.GetFullPath(targetPath + Constants.updatePath + Constants.updateControllerExe);
             p.Start();
 
             // ユーザーの操作を邪魔しないように待機終了しない

@@ -85,6 +85,7 @@ namespace updateController
             if (destinationDirectory.Exists == false)
             {
                 destinationDirectory.Create();
+                destinationDirectory.Refresh();
                 // Attributes are copied only to newly created folders; existing folders keep
                 // theirs.
                 destinationDirectory.Attributes = sourceDirectory.Attributes;
