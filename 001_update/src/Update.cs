@@ -25,7 +25,7 @@ namespace update
                 return;
             }
 
-            Process p = new System.Diagnostics.Process();
+            Process p = new Process();
             p.StartInfo.FileName = Path.GetFullPath(targetPath + Constants.updatePath + Constants.updateControllerExe);
             p.Start();
 
@@ -52,7 +52,7 @@ namespace update
         /// <summary>
         /// updateディレクトリを再帰的に消去する
         /// </summary>
-        private static void DirectoryDelete(String sourcePath)
+        private static void DirectoryDelete(string sourcePath)
         {
             string targetPath = Directory.GetCurrentDirectory();
             foreach (string f in Directory.GetFiles(sourcePath))
