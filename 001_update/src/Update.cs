@@ -33,7 +33,7 @@ namespace update
             p.WaitForExit();
             // Only exit code 0 counts as success; any other code leaves the package folder in
             // place.
-            if (p.ExitCode.ToString() == "0")
+            if (p.ExitCode == 0)
             {
                 // ダイアログ消さないでー状態を残したい。。
                 Console.WriteLine("アップデートが正常に終了しました。何かキーを押して下さい・・");

@@ -62,7 +62,7 @@ namespace updateController
             proc.WaitForExit();
 
             // Any non-zero exit code from the database updater, whatever its value, becomes -1.
-            if (proc.ExitCode.ToString() == "0")
+            if (proc.ExitCode == 0)
             {
                 return 0;
             }
